@@ -65,7 +65,8 @@ public static class Program
             if (word.StartsWith("aim="))
             {
                 string[] xz = word.Substring(4).Split(',');
-                if (xz.Length != 2 || !float.TryParse(xz[0], out float x) || !float.TryParse(xz[1], out float z)) return "? aim=X,Z";
+                if (xz.Length != 2 || !float.TryParse(xz[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x) ||
+                    !float.TryParse(xz[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float z)) return "? aim=X,Z";
                 aim = new Vector3(x, 0f, z);
             }
             else if (Enum.TryParse(word, out KeyCode key) && key != KeyCode.None) keys.Add(key);

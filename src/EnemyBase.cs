@@ -54,11 +54,23 @@ public class EnemyBase : HealthComponent
         ApplyDamage(damage, true);
     }
 
+    /// <summary>
+    /// A hit through HealthComponent, as from a projectile, goes to the scaled health.
+    /// </summary>
+    public override void damage(float amount, bool isCritical)
+    {
+        ApplyDamage(Mathf.RoundToInt(amount), isCritical);
+    }
+
     protected void ApplyDamage(int damage, bool isCrit)
     {
         CurrentHealth -= damage;
         // Clamped at zero so health never goes negative.
         CurrentHealth = Mathf.Max(CurrentHealth, 0);
+
+        EnemyHealthBar healthBar = GetComponentInChildren<EnemyHealthBar>();
+        if (healthBar != null)
+            healthBar.UpdateHealthBar(CurrentHealth, GetMaxHealth());
 
         if (DamagePopupManager.Instance != null)
         {

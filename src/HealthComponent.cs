@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// Health stays within 0..maxHealth. Damage and heal listeners fire on every call, died listeners
-/// only once.
+/// only once. EnemyBase takes damage over and keeps its own health.
 /// </summary>
 public class HealthComponent : MonoBehaviour
 {
@@ -40,7 +40,7 @@ public class HealthComponent : MonoBehaviour
         this.currentHealth = currentHealth;
     }
 
-    public void damage(float amount, bool isCritical)
+    public virtual void damage(float amount, bool isCritical)
     {
         if (amount < 0)
         {

@@ -28,6 +28,7 @@ public class Player : MonoBehaviour
     private float baseWalkSpeed;
     private float baseRunSpeed;
     private float baseMaxHealth;
+    private float nextSlideTime;
     private UIManager_Spiel uiManager;
     private bool gameOverShown = false;
 
@@ -165,14 +166,31 @@ public class Player : MonoBehaviour
                     result = idleState.getQualifiedName();
                 else if (!isRun())
                     result = walkState.getQualifiedName();
+                else if (Input.GetKeyDown(slideKey) && Time.time >= nextSlideTime)
+                    result = slideState.getQualifiedName();
                 return result;
             },
             self => { animator.SetBool("run", false); });
+        // This local is shared by the slide lambdas and holds the time at which the slide ends.
+        float slideEndTime = 0f;
         slideState = StateFactory.create(stateMachine, runState, "slide",
-            self => { animator.SetBool("slide", true); },
+            self =>
+            {
+                animator.SetBool("slide", true);
+                slideEndTime = Time.time + slideDuration;
+                nextSlideTime = Time.time + slideCooldown;
+                AudioClip slideClip = UnityEngine.Random.Range(0, 2) == 0 ? slideClip1 : slideClip2;
+                if (slideSound != null && slideClip != null)
+                    slideSound.PlayOneShot(slideClip);
+                if (slideDust != null)
+                    slideDust.Play();
+            },
             self =>
             {
                 slide();
+                // Back to run, which goes on to walk or idle as the input says.
+                if (Time.time >= slideEndTime)
+                    return runState.getQualifiedName();
                 return self.getQualifiedName();
             },
            self => { animator.SetBool("slide", false); });

@@ -285,7 +285,8 @@ public class WaveManager : MonoBehaviour
                 HealthComponent enemyHealth = enemy.GetComponent<HealthComponent>();
 
                 // This listener is what lowers the count and removes the body. Wave completion
-                // depends on it firing once per enemy.
+                // depends on it firing once per enemy. An EnemyBase keeps its own health and
+                // reports its death itself, so neither listener fires for it.
                 enemyHealth.addDiedListener(() =>
                 {
                     EnemyDied();

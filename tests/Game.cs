@@ -31,6 +31,16 @@ static class Game
 
     public static GameObject Player => GameObject.Find("Player");
 
+    /// <summary>The start's mouse argument over a ground point.</summary>
+    public static string Aim(Vector3 p) => System.FormattableString.Invariant($"aim={p.x},{p.z}");
+
+    /// <summary>Main_Scene without its waves: the WaveManager never starts.</summary>
+    public static void LoadQuiet()
+    {
+        Load("Main_Scene");
+        Find<WaveManager>().gameObject.SetActive(false);
+    }
+
     public static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
 
     /// <summary>A plain object with a box collider, built the way the start builds its scenes.</summary>
