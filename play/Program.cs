@@ -72,6 +72,14 @@ public static class Program
             else if (Enum.TryParse(word, out KeyCode key) && key != KeyCode.None) keys.Add(key);
             else return "? unknown key " + word;
         }
+        if (aim.HasValue && Camera.main != null)
+        {
+            Vector3 screen = Camera.main.WorldToScreenPoint(aim.Value);
+            if (screen.z <= 0f || screen.x < 0f || screen.y < 0f || screen.x > Camera.main.pixelWidth || screen.y > Camera.main.pixelHeight)
+            {
+                return "? the ground point " + words.First(w => w.StartsWith("aim=")).Substring(4) + " is off screen";
+            }
+        }
         Input.held.Clear();
         Input.held.UnionWith(keys);
         for (int i = 0; i < frames && !Application.quitRequested; i++)
