@@ -167,7 +167,7 @@ public class UiTests
     public void ReadmeSampleGoesFromTheMenuIntoAWaveAndAHit()
     {
         Game.Load("Main_Menu_Scene");
-        foreach (string command in new[] { "click StartGame", "150", "20 S", "60 Mouse1 Mouse0 aim=-15,-15" }) Game.Play(command);
+        foreach (string command in new[] { "click StartGame", "150", "20 S", "60 Mouse1 Mouse0 aim=-3.2,-6.2" }) Game.Play(command);
         string status = Program.Status();
         Assert.StartsWith("scene=Main_Scene", status);
         Assert.Contains("enemy Tank(Clone) at (-15.0,-15.0) bar=0.", status);
