@@ -19,7 +19,6 @@ namespace UnityEngine
     public class Collision
     {
         public GameObject gameObject { get; internal set; }
-        public Collider collider { get; internal set; }
         public Transform transform => gameObject.transform;
     }
 
@@ -54,8 +53,7 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point;
-        public float distance;
-        public Collider collider;
+        internal Collider collider;
     }
 
     public static class Physics
@@ -92,7 +90,7 @@ namespace UnityEngine
                 // A ray that starts inside a collider does not hit it.
                 if (miss || enter <= 0f || enter > maxDistance || enter >= best) continue;
                 best = enter;
-                hitInfo = new RaycastHit { point = origin + direction * enter, distance = enter, collider = c };
+                hitInfo = new RaycastHit { point = origin + direction * enter, collider = c };
             }
             return hitInfo.collider != null;
         }
@@ -164,8 +162,8 @@ namespace UnityEngine
                     }
                     else
                     {
-                        SendAll(a, "OnCollisionEnter", new Collision { gameObject = b.gameObject, collider = b });
-                        SendAll(b, "OnCollisionEnter", new Collision { gameObject = a.gameObject, collider = a });
+                        SendAll(a, "OnCollisionEnter", new Collision { gameObject = b.gameObject });
+                        SendAll(b, "OnCollisionEnter", new Collision { gameObject = a.gameObject });
                     }
                 }
             }

@@ -37,6 +37,10 @@ public class PlayerTests
         Assert.Equal(0.2f * control.runSpeed, MovedX("10 D LeftShift"), 3);
         Assert.Single(control.slideSound.playedClips);
 
+        Game.Play("3 D Mouse0");
+        Assert.Equal(0.2f * control.walkSpeed, MovedX("10 D Mouse0"), 3);
+        Assert.NotEmpty(Game.All<ProjectileComponent>());
+
         Game.Play("10");
         Vector3 target = player.transform.position + new Vector3(-10f, 0f, 4f);
         Game.Play("3 Mouse1 " + Game.Aim(target));
@@ -44,6 +48,8 @@ public class PlayerTests
         Vector3 toTarget = target - player.transform.position;
         toTarget.y = 0f;
         Assert.True(Vector3.Angle(player.transform.forward, toTarget) < 1f);
+        Game.Play("30");
+        Assert.Empty(Game.All<ProjectileComponent>());
         Game.Play("3 Mouse1 Mouse0 " + Game.Aim(target));
         Assert.NotEmpty(Game.All<ProjectileComponent>());
 
