@@ -160,7 +160,7 @@ public class EnemyTests
         Assert.True(tank == null);
         Assert.Equal(0f, bar.fillAmount);
         Assert.Equal(1, waves.RemainingEnemies);
-        Assert.Equal("Enemies: 1", Game.Named("EnemyCountText").GetComponent<TMPro.TextMeshProUGUI>().text);
+        Assert.Equal("Enemies: 1", Game.Text("EnemyCountText"));
     }
 
     [Fact]

@@ -31,6 +31,8 @@ static class Game
 
     public static GameObject Player => GameObject.Find("Player");
 
+    public static string Text(string name) => Named(name).GetComponent<TMPro.TextMeshProUGUI>().text;
+
     /// <summary>The start's mouse argument over a ground point.</summary>
     public static string Aim(Vector3 p) => System.FormattableString.Invariant($"aim={p.x},{p.z}");
 

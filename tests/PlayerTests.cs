@@ -63,12 +63,18 @@ public class PlayerTests
         Assert.Equal(0f, Time.timeScale);
     }
 
-    [Fact]
-    public void ShotFliesFromTheFirePointPassesItsOwnerHurtsThroughAChildColliderAndEndsPastRange()
+    /// <summary>The player's weapon in Main_Scene without waves, the player facing +z.</summary>
+    static WeaponComponent AimedWeapon()
     {
         Game.LoadQuiet();
         Game.Play("1 aim=0,20");
-        WeaponComponent weapon = Game.Player.GetComponentInChildren<WeaponComponent>();
+        return Game.Player.GetComponentInChildren<WeaponComponent>();
+    }
+
+    [Fact]
+    public void ShotFliesFromTheFirePointPassesItsOwnerHurtsThroughAChildColliderAndEndsPastRange()
+    {
+        WeaponComponent weapon = AimedWeapon();
         weapon.critChance = 0f;
         GameObject namesake = Game.Box("Player", new Vector3(0f, 0f, 5f), new Vector3(3f, 3f, 1f));
         HealthComponent namesakeHealth = namesake.AddComponent<HealthComponent>();
@@ -99,9 +105,7 @@ public class PlayerTests
     [Fact]
     public void PlayerBonusesCriticalHitsAndTheFireRateFloor()
     {
-        Game.LoadQuiet();
-        Game.Play("1 aim=0,20");
-        WeaponComponent weapon = Game.Player.GetComponentInChildren<WeaponComponent>();
+        WeaponComponent weapon = AimedWeapon();
         weapon.damage = 10f;
         weapon.critChance = 100f;
         weapon.critMultiplier = 3f;

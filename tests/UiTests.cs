@@ -6,8 +6,6 @@ using Xunit;
 
 public class UiTests
 {
-    static string Text(string name) => Game.Named(name).GetComponent<TextMeshProUGUI>().text;
-
     static bool Shown(string name) => Game.Named(name).activeSelf;
 
     [Fact]
@@ -15,9 +13,9 @@ public class UiTests
     {
         Game.Load("Main_Scene");
         Game.Play("1");
-        Assert.Equal("1", Text("WaveText"));
-        Assert.Equal("Level 1", Text("InfoText"));
-        Assert.Equal("Enemies: 0", Text("EnemyCountText"));
+        Assert.Equal("1", Game.Text("WaveText"));
+        Assert.Equal("Level 1", Game.Text("InfoText"));
+        Assert.Equal("Enemies: 0", Game.Text("EnemyCountText"));
         Assert.False(Shown("PausePanel") || Shown("WinPanel") || Shown("EndPanel") || Shown("UpgradePanel"));
         Game.Player.GetComponent<HealthComponent>().damage(50f, false);
         Game.Play("1");
@@ -26,7 +24,7 @@ public class UiTests
         Assert.Equal(0.4f, fill.color.r, 4);
         Assert.Equal(0.5f, fill.color.g, 4);
         Game.Play("125");
-        Assert.Equal("", Text("InfoText"));
+        Assert.Equal("", Game.Text("InfoText"));
 
         Game.Play("1 Escape");
         Assert.True(Shown("PausePanel"));
@@ -59,9 +57,9 @@ public class UiTests
         Game.Play("100");
         ui.ShowInfo("second");
         Game.Play("100");
-        Assert.Equal("second", Text("InfoText"));
+        Assert.Equal("second", Game.Text("InfoText"));
         Game.Play("30");
-        Assert.Equal("", Text("InfoText"));
+        Assert.Equal("", Game.Text("InfoText"));
 
         ui.ShowUpgradePanel();
         Game.Play("1 Escape");
@@ -158,7 +156,7 @@ public class UiTests
     public void ReadmeIsADataAssetTheEngineCanSerialize()
     {
         Assert.True(typeof(ScriptableObject).IsAssignableFrom(typeof(Readme)));
-        Assert.True(typeof(Readme.Section).IsSerializable);
+        Assert.True(typeof(Readme.Section).IsDefined(typeof(SerializableAttribute), false));
         Readme readme = new Readme { title = "Game", sections = new[] { new Readme.Section { heading = "Play", url = "file:///" } } };
         Assert.Equal("Play", readme.sections[0].heading);
     }

@@ -1,13 +1,10 @@
 using System;
 using System.Linq;
-using TMPro;
 using UnityEngine;
 using Xunit;
 
 public class WaveTests
 {
-    static string Text(string name) => Game.Named(name).GetComponent<TextMeshProUGUI>().text;
-
     static void KillEnemies()
     {
         foreach (HealthComponent enemy in Game.All<HealthComponent>().Where(h => !h.CompareTag("Player"))) enemy.damage(10000f, false);
@@ -37,8 +34,8 @@ public class WaveTests
         WaveManager waves = Game.Find<WaveManager>();
         Game.Play("130");
         Assert.Equal(2, waves.RemainingEnemies);
-        Assert.Equal("Enemies: 2", Text("EnemyCountText"));
-        Assert.Equal("1", Text("WaveText"));
+        Assert.Equal("Enemies: 2", Game.Text("EnemyCountText"));
+        Assert.Equal("1", Game.Text("WaveText"));
         foreach (HealthComponent enemy in Game.All<HealthComponent>().Where(h => !h.CompareTag("Player")))
         {
             Assert.Equal(0.1f, enemy.transform.position.y, 3);
@@ -46,9 +43,9 @@ public class WaveTests
         }
 
         GameObject exit = ClearWaves();
-        Assert.Equal("2", Text("WaveText"));
+        Assert.Equal("2", Game.Text("WaveText"));
         Assert.True(waves.IsEscapePhaseActive);
-        Assert.Equal("Fliehe durch das offene Tor", Text("InfoText"));
+        Assert.Equal("Fliehe durch das offene Tor", Game.Text("InfoText"));
         int open = Array.IndexOf(waves.openExits, exit);
         Assert.False(waves.lockedExits[open].activeSelf);
         Assert.True(waves.lockedExits[1 - open].activeSelf);
@@ -62,7 +59,7 @@ public class WaveTests
 
         Game.Load("Main_Scene", 2);
         exit = ClearWaves();
-        Assert.Equal("GEHE ZUM FINALEN PORTAL", Text("InfoText"));
+        Assert.Equal("GEHE ZUM FINALEN PORTAL", Game.Text("InfoText"));
         Game.Player.transform.position = exit.transform.position;
         Game.Play("2");
         Assert.Equal("End_scene", Game.Scene);
@@ -101,7 +98,7 @@ public class WaveTests
         Game.Play("1");
         Assert.Equal("Main_Scene", Game.Scene);
         Assert.Equal(0, waves.RemainingEnemies);
-        Assert.Equal("Enemies: 0", Text("EnemyCountText"));
+        Assert.Equal("Enemies: 0", Game.Text("EnemyCountText"));
 
         GameObject exit = ClearWaves();
         KillEnemies();
