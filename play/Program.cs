@@ -51,7 +51,8 @@ public static class Program
         if (words[0] == "select")
         {
             Dropdown dropdown = Engine.Objects.Where(o => o.activeInHierarchy).Select(o => o.GetComponent<Dropdown>()).FirstOrDefault(d => d != null);
-            if (dropdown == null || words.Length < 2 || !int.TryParse(words[1], out int option)) return "? no dropdown or option";
+            if (dropdown == null || words.Length < 2 || !int.TryParse(words[1], out int option) ||
+                option < 0 || option >= dropdown.options.Count) return "? no dropdown or option";
             dropdown.value = option;
             dropdown.onValueChanged?.Invoke(option);
             Step();
@@ -93,9 +94,9 @@ public static class Program
     /// <summary>One frame; after a scene load one more, so that the new scene has started.</summary>
     static void Step()
     {
-        string scene = SceneManager.GetActiveScene().name;
+        int scene = SceneManager.GetActiveScene().handle;
         Engine.Frame();
-        if (SceneManager.GetActiveScene().name != scene) Engine.Frame();
+        if (SceneManager.GetActiveScene().handle != scene) Engine.Frame();
     }
 
     /// <summary>One line of what the screen shows.</summary>

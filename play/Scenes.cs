@@ -35,6 +35,7 @@ public static class Scenes
         Dropdown dropdown = choice.AddComponent<Dropdown>();
         SkyboxChanger changer = choice.AddComponent<SkyboxChanger>();
         changer.Skyboxes = new[] { new Material { name = "Day" }, new Material { name = "Night" } };
+        dropdown.options.AddRange(new[] { "Day", "Night" });
         dropdown.onValueChanged = value => changer.ChangeSkybox();
     }
 

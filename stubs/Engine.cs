@@ -26,6 +26,8 @@ namespace UnityEngine
         static bool building;
 
         internal static string activeScene = "";
+        /// <summary>Counts scene loads, so that each loaded scene has its own handle.</summary>
+        internal static int sceneHandle;
         internal static int frameCount;
 
         /// <summary>Every live object, inactive ones and prefabs included, in creation order.</summary>
@@ -63,6 +65,7 @@ namespace UnityEngine
             }
             DestroyAll();
             activeScene = name;
+            sceneHandle++;
             building = true;
             try
             {
@@ -473,6 +476,7 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name;
+        public int handle;
     }
 
     public static class SceneManager
@@ -480,6 +484,6 @@ namespace UnityEngine.SceneManagement
         /// <summary>At the end of the frame every object is destroyed and the scene is built.</summary>
         public static void LoadScene(string sceneName) => Engine.RequestScene(sceneName);
 
-        public static Scene GetActiveScene() => new Scene { name = Engine.activeScene };
+        public static Scene GetActiveScene() => new Scene { name = Engine.activeScene, handle = Engine.sceneHandle };
     }
 }

@@ -84,6 +84,8 @@ namespace UnityEngine.UI
     public class Dropdown : Behaviour
     {
         public int value;
+        /// <summary>The option texts, in order, that the scene fills.</summary>
+        public List<string> options = new List<string>();
         /// <summary>What the scene wires to a change of value.</summary>
         public System.Action<int> onValueChanged;
     }

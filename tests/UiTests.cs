@@ -41,6 +41,8 @@ public class UiTests
         Assert.Equal("Main_Scene", Game.Scene);
         Assert.Equal(1, GameProgress.CurrentLevel);
         Assert.Equal(1f, Time.timeScale);
+        Assert.False(Shown("WinPanel") || Shown("EndPanel"));
+        Assert.Equal("Level 1", Game.Text("InfoText"));
         Game.Play("click QuitGame");
         Assert.True(Application.quitRequested);
         Game.Play("click LoadMenu");
@@ -106,6 +108,8 @@ public class UiTests
         Game.Play("select 1");
         Assert.Equal("Night", RenderSettings.skybox.name);
         Game.Play("select 0");
+        Assert.Equal("Day", RenderSettings.skybox.name);
+        Assert.StartsWith("? ", Program.Run(new[] { "select", "7" }));
         Assert.Equal("Day", RenderSettings.skybox.name);
     }
 
