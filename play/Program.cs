@@ -50,7 +50,7 @@ public static class Program
         }
         if (words[0] == "select")
         {
-            Dropdown dropdown = Engine.Objects.Where(o => o.activeInHierarchy).Select(o => o.GetComponent<Dropdown>()).FirstOrDefault(d => d != null);
+            Dropdown dropdown = UnityEngine.Object.FindAnyObjectByType<Dropdown>();
             if (dropdown == null || words.Length < 2 || !int.TryParse(words[1], out int option) ||
                 option < 0 || option >= dropdown.options.Count) return "? no dropdown or option";
             dropdown.value = option;
@@ -123,7 +123,7 @@ public static class Program
         List<string> popups = live.Where(o => o.GetComponent<DamagePopup>() != null).Select(o => o.GetComponent<DamagePopup>().damageText.text).ToList();
         if (popups.Count > 0) parts.Add("popups: " + string.Join(",", popups));
         if (RenderSettings.skybox != null) parts.Add("skybox=" + RenderSettings.skybox.name);
-        EndCreditsCrawl credits = live.Select(o => o.GetComponent<EndCreditsCrawl>()).FirstOrDefault(c => c != null);
+        EndCreditsCrawl credits = UnityEngine.Object.FindAnyObjectByType<EndCreditsCrawl>();
         if (credits != null)
         {
             parts.Add("credits y=" + credits.crawlText.anchoredPosition.y.ToString("0") + " button=" + (credits.backToMenuButton.activeSelf ? "shown" : "hidden"));

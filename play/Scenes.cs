@@ -35,7 +35,7 @@ public static class Scenes
         Dropdown dropdown = choice.AddComponent<Dropdown>();
         SkyboxChanger changer = choice.AddComponent<SkyboxChanger>();
         changer.Skyboxes = new[] { new Material { name = "Day" }, new Material { name = "Night" } };
-        dropdown.options.AddRange(new[] { "Day", "Night" });
+        dropdown.options.AddRange(Array.ConvertAll(changer.Skyboxes, skybox => skybox.name));
         dropdown.onValueChanged = value => changer.ChangeSkybox();
     }
 
@@ -258,7 +258,7 @@ public static class Scenes
     static TextMeshProUGUI Text(string name, GameObject parent) =>
         Make(name, Vector3.zero, parent.transform).AddComponent<TextMeshProUGUI>();
 
-    static void Box(GameObject o, Vector3 center, Vector3 size, bool trigger = false)
+    public static void Box(GameObject o, Vector3 center, Vector3 size, bool trigger = false)
     {
         Collider box = o.AddComponent<Collider>();
         box.center = center;

@@ -50,9 +50,7 @@ static class Game
     {
         GameObject o = new GameObject(name);
         o.transform.position = position;
-        Collider box = o.AddComponent<Collider>();
-        box.center = new Vector3(0f, 1f, 0f);
-        box.size = size;
+        Scenes.Box(o, new Vector3(0f, 1f, 0f), size);
         return o;
     }
 }
