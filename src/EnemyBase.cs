@@ -64,6 +64,7 @@ public class EnemyBase : HealthComponent
 
     protected void ApplyDamage(int damage, bool isCrit)
     {
+        bool wasAlive = CurrentHealth > 0;
         CurrentHealth -= damage;
         // Clamped at zero so health never goes negative.
         CurrentHealth = Mathf.Max(CurrentHealth, 0);
@@ -82,7 +83,9 @@ public class EnemyBase : HealthComponent
             DamagePopupManager.Instance.ShowDamage(spawnPos, damage, isCrit);
         }
 
-        if (CurrentHealth <= 0)
+        // Only the hit that takes the last health kills, so a second hit in the same frame does
+        // not report the death again.
+        if (wasAlive && CurrentHealth <= 0)
             Die();
     }
 

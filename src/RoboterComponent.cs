@@ -92,6 +92,7 @@ public class RoboterComponent : MonoBehaviour
         (self) =>
         {
             animator.SetBool("dieing", true);
+            agent.isStopped = true;
             var stateInfo = animator.GetCurrentAnimatorClipInfo(0);
             dieingAnimationEndTime = Time.time + stateInfo[0].clip.length;
         },

@@ -87,9 +87,10 @@ public class StateMachine
     /// <summary>
     /// Runs the chain from root to leaf. Each state is activated on first use and then updated. The
     /// walk goes on while a state returns itself or any direct child of itself. On a switch to its
-    /// direct parent or to any other name, that state and everything below it are deactivated and
-    /// the walk stops. Example: at "A#B#C", if A returns "A" and B returns "A", then B and C are
-    /// deactivated and "A" is returned.
+    /// direct parent or to any other name, that state, everything below it and every ancestor that
+    /// the next state is not under are deactivated and the walk stops. Example: at "A#B#C", if A
+    /// returns "A" and B returns "A", then B and C are deactivated and "A" is returned; if C
+    /// returns "A", B and C are deactivated too.
     /// </summary>
     public static string executeState(State state)
     {
@@ -113,7 +114,14 @@ public class StateMachine
                 (!isSwitchingToDirectChild(current.getQualifiedName(), qualifiedNextState) &&
                 !current.getQualifiedName().Equals(qualifiedNextState)))
             {
-                deactivateStates(i, stateChain.Length, stateChain);
+                int from = i;
+                while (from > 0 &&
+                    !(qualifiedNextState + "#").StartsWith(stateChain[from - 1].getQualifiedName() + "#"))
+                {
+                    from--;
+                }
+
+                deactivateStates(from, stateChain.Length, stateChain);
                 break;
             }
         }

@@ -77,6 +77,9 @@ public class Tank : MonoBehaviour
         if (moveDirection == 1 && distanceToPlayer <= targetDistance) moveDirection = 0;
         if (moveDirection == -1 && distanceToPlayer >= targetDistance) moveDirection = 0;
 
+        // The agent plans from where the tank really is, since it does not move the tank itself.
+        agent.nextPosition = transform.position;
+
         if (moveDirection == 1)
         {
             agent.SetDestination(player.transform.position);
@@ -198,6 +201,7 @@ public class Tank : MonoBehaviour
 
         if (moveDirection == 1) SetAnimation(true, false, false, false, false);
         else if (moveDirection == -1) SetAnimation(false, true, false, false, false);
+        else SetAnimation(false, false, false, false, true);
 
         // A moveDirection of -1 drives the tank backward along its forward.
         transform.position += transform.forward * moveSpeed * moveDirection * Time.deltaTime;

@@ -92,6 +92,9 @@ public class TankMovement : MonoBehaviour
         if (moveDirection == -1 && distance >= targetDistance)
             moveDirection = 0;
 
+        // The agent plans from where the tank really is, since it does not move the tank itself.
+        agent.nextPosition = transform.position;
+
         if (moveDirection == 1)
         {
             agent.SetDestination(Enemy.transform.position);
@@ -219,6 +222,8 @@ public class TankMovement : MonoBehaviour
             SetAnimation(true, false, false, false, false);
         else if (moveDirection == -1)
             SetAnimation(false, true, false, false, false);
+        else
+            SetAnimation(false, false, false, false, true);
 
         // Move body along its current forward axis
         transform.position += transform.forward * moveSpeed * moveDirection * Time.deltaTime;

@@ -32,8 +32,9 @@ public class TankProjectile : MonoBehaviour
     {
         GameObject hit = collision.gameObject;
 
-        // Anything other than the player destroys the projectile without dealing damage.
-        if(hit != player.gameObject)
+        // Anything other than the player or one of its children destroys the projectile without
+        // dealing damage.
+        if(hit.transform.root != player.transform.root)
         {
             Destroy(gameObject);
             return;

@@ -37,6 +37,15 @@ public class UpgradePortal : MonoBehaviour
         }
     }
 
+    void OnCollisionExit(Collision collision)
+    {
+        if (collision.transform.root.CompareTag("Player"))
+        {
+            playerInside = false;
+            Debug.Log("UpgradePortal: Player exit");
+        }
+    }
+
     void Update()
     {
         if (playerInside)

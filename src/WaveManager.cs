@@ -69,7 +69,8 @@ public class WaveManager : MonoBehaviour
 
     int currentLevel = 1;
     int enemiesAlive = 0;
-    int lastOpenedExit = -1;
+    // Kept across scene loads, so the next level opens another exit.
+    static int lastOpenedExit = -1;
 
     bool isStartingWave = false;
     bool escapePhaseActive = false;
@@ -206,6 +207,13 @@ public class WaveManager : MonoBehaviour
         }
 
         isStartingWave = false;
+
+        // A wave whose spawns all failed, or whose enemies all died while it was still spawning,
+        // ends here.
+        if (enemiesAlive == 0)
+        {
+            WaveFinished();
+        }
     }
 
     bool SpawnEnemy()
@@ -373,7 +381,8 @@ public class WaveManager : MonoBehaviour
         }
 
         // During the escape phase an empty arena ends nothing. Only PlayerEscaped ends that phase.
-        if (!escapePhaseActive && enemiesAlive == 0)
+        // A wave that is still spawning ends when its spawning does.
+        if (!escapePhaseActive && !isStartingWave && enemiesAlive == 0)
         {
             WaveFinished();
         }

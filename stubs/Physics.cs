@@ -134,7 +134,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Moves rigidbodies and agents, then sends OnTriggerEnter / OnCollisionEnter for each
-        /// overlap that begins and OnTriggerExit for each trigger overlap that ends.
+        /// overlap that begins and OnTriggerExit / OnCollisionExit for each overlap that ends.
         /// </summary>
         internal static void Step(float deltaTime)
         {
@@ -154,25 +154,14 @@ namespace UnityEngine
                     Collider a = colliders[i], b = colliders[j];
                     if (a.gameObject == b.gameObject || !Overlap(a, b)) continue;
                     now.Add((a, b));
-                    if (contacts.Contains((a, b))) continue;
-                    if (a.isTrigger || b.isTrigger)
-                    {
-                        SendAll(a, "OnTriggerEnter", b);
-                        SendAll(b, "OnTriggerEnter", a);
-                    }
-                    else
-                    {
-                        SendAll(a, "OnCollisionEnter", new Collision { gameObject = b.gameObject });
-                        SendAll(b, "OnCollisionEnter", new Collision { gameObject = a.gameObject });
-                    }
+                    if (!contacts.Contains((a, b))) SendContact(a, b, "Enter");
                 }
             }
             foreach ((Collider a, Collider b) in contacts)
             {
-                if (now.Contains((a, b)) || !(a.isTrigger || b.isTrigger)) continue;
+                if (now.Contains((a, b))) continue;
                 if (!a.gameObject.activeInHierarchy || !b.gameObject.activeInHierarchy) continue;
-                SendAll(a, "OnTriggerExit", b);
-                SendAll(b, "OnTriggerExit", a);
+                SendContact(a, b, "Exit");
             }
             contacts.Clear();
             contacts.UnionWith(now);
@@ -182,6 +171,21 @@ namespace UnityEngine
         {
             Vector3 aMin = a.min, aMax = a.max, bMin = b.min, bMax = b.max;
             return aMin.x < bMax.x && bMin.x < aMax.x && aMin.y < bMax.y && bMin.y < aMax.y && aMin.z < bMax.z && bMin.z < aMax.z;
+        }
+
+        /// <summary>OnTrigger{phase} where either is a trigger, else OnCollision{phase}, to both.</summary>
+        static void SendContact(Collider a, Collider b, string phase)
+        {
+            if (a.isTrigger || b.isTrigger)
+            {
+                SendAll(a, "OnTrigger" + phase, b);
+                SendAll(b, "OnTrigger" + phase, a);
+            }
+            else
+            {
+                SendAll(a, "OnCollision" + phase, new Collision { gameObject = b.gameObject });
+                SendAll(b, "OnCollision" + phase, new Collision { gameObject = a.gameObject });
+            }
         }
 
         static void SendAll(Collider target, string message, object argument)
@@ -242,6 +246,12 @@ namespace UnityEngine.AI
         public float speed = 3.5f;
         public bool updatePosition = true;
         public bool updateRotation = true;
+        /// <summary>Holds the agent where it is, destination kept.</summary>
+        public bool isStopped;
+        /// <summary>
+        /// Where the agent takes itself to be. Every path is straight, so no path depends on it.
+        /// </summary>
+        public Vector3 nextPosition;
 
         bool hasPath;
         Vector3 target;
@@ -271,7 +281,7 @@ namespace UnityEngine.AI
             Vector3 toTarget = destination - transform.position;
             toTarget.y = 0f;
             float distance = toTarget.magnitude;
-            if (!updatePosition || distance < 1e-4f) return;
+            if (!updatePosition || isStopped || distance < 1e-4f) return;
             transform.position += toTarget.normalized * Math.Min(speed * deltaTime, distance);
             if (updateRotation) transform.rotation = Quaternion.LookRotation(toTarget);
         }

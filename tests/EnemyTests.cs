@@ -90,6 +90,7 @@ public class EnemyTests
         Assert.True(animator.GetBool("MoveForward"));
         Game.Play("300");
         Assert.InRange(Distance(), 19.9f, 20f);
+        Assert.True(animator.GetBool("Idle") && !animator.GetBool("MoveForward"));
         Assert.True(TurretOff() < 1f);
 
         player.position = new Vector3(0f, 0f, 12f);
@@ -135,6 +136,10 @@ public class EnemyTests
         Assert.Equal(90f, player.getHealth());
         Game.Play("100");
         Assert.Equal(80f, player.getHealth());
+
+        Game.Box("Shield", new Vector3(0f, 0f, 4f), new Vector3(2f, 3f, 1f)).transform.parent = player.transform;
+        Game.Play("100");
+        Assert.Equal(70f, player.getHealth());
     }
 
     [Fact]
@@ -161,6 +166,15 @@ public class EnemyTests
         Assert.Equal(0f, bar.fillAmount);
         Assert.Equal(1, waves.RemainingEnemies);
         Assert.Equal("Enemies: 1", Game.Text("EnemyCountText"));
+
+        Game.Load("Main_Scene");
+        waves = Game.Find<WaveManager>();
+        waves.enemyPrefabs = new[] { Game.Named("Tank") };
+        Game.Play("140");
+        tank = Game.Find<TankHealth>();
+        tank.TakeDamage(1000);
+        tank.TakeDamage(1000);
+        Assert.Equal(1, waves.RemainingEnemies);
     }
 
     [Fact]

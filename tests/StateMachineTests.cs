@@ -30,10 +30,16 @@ public class StateMachineTests
         Assert.False(aim.isActive());
         Assert.True(idle.isActive());
 
+        aimNext = "alive";
+        machine.update();
+        machine.update();
+        Assert.False(idle.isActive() || aim.isActive());
+
         idleNext = "alive#walk";
         machine.update();
         machine.update();
-        Assert.Equal(new[] { "+alive", "+idle", "+aim", "-aim", "-idle", "+walk" }, log);
+        machine.update();
+        Assert.Equal(new[] { "+alive", "+idle", "+aim", "-aim", "+aim", "-idle", "-aim", "+idle", "-idle", "+walk" }, log);
         Assert.True(alive.isActive() && walk.isActive() && !idle.isActive());
     }
 

@@ -12,7 +12,7 @@ public class WaveTests
 
     /// <summary>
     /// Kills every enemy, each time a wave has stopped spawning, until the escape phase opens an
-    /// exit, and returns that exit. A wave whose last enemy dies while it still spawns never ends.
+    /// exit, and returns that exit.
     /// </summary>
     static GameObject ClearWaves()
     {
@@ -106,6 +106,25 @@ public class WaveTests
         Assert.Equal(0, waves.RemainingEnemies);
         Assert.True(waves.IsEscapePhaseActive);
         Assert.True(exit.activeSelf);
+
+        // A wave ends once it has stopped spawning and none of it lives: when all its spawns fail,
+        // or when each enemy dies the frame it appears.
+        Game.Load("Main_Scene");
+        waves = Game.Find<WaveManager>();
+        waves.groundLayer = 0;
+        Game.Play("400");
+        Assert.True(waves.IsEscapePhaseActive);
+
+        Game.Load("Main_Scene");
+        waves = Game.Find<WaveManager>();
+        for (int frame = 0; frame < 340; frame++)
+        {
+            Game.Play("1");
+            KillEnemies();
+            if (frame == 280) Assert.False(waves.IsEscapePhaseActive);
+        }
+        Assert.Equal("2", Game.Text("WaveText"));
+        Assert.True(waves.IsEscapePhaseActive);
     }
 
     [Fact]
@@ -130,6 +149,14 @@ public class WaveTests
         Game.Play("1 E");
         Assert.Equal(0f, GameProgress.BonusPlayerDamage);
         Assert.NotNull(GameObject.Find("DamageUpgrade"));
+
+        Game.Named("UpgradePortal").GetComponent<Collider>().isTrigger = false;
+        player.position = portal;
+        Game.Play("2");
+        player.position = Vector3.zero;
+        Game.Play("2");
+        Game.Play("1 E");
+        Assert.Equal("Upgrade_Menu_scene", Game.Scene);
 
         player.position = portal;
         Game.Play("2");
