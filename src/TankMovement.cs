@@ -7,7 +7,7 @@ using UnityEngine;
 public class TankMovement : MonoBehaviour
 {
 
-    GameObject Enemy;
+    GameObject player;
     private UnityEngine.AI.NavMeshAgent agent;
     private Animator animator;
 
@@ -43,7 +43,7 @@ public class TankMovement : MonoBehaviour
 
     void Start()
     {
-        Enemy = GameObject.Find("Player");
+        player = GameObject.Find("Player");
         animator = GetComponent<Animator>();
 
         agent = GetComponent<UnityEngine.AI.NavMeshAgent>();
@@ -55,12 +55,12 @@ public class TankMovement : MonoBehaviour
 
     void Update()
     {
-        if (Enemy == null) return;
+        if (player == null) return;
 
         // --- Player position ---
-        Vector3 enemyDir = (Enemy.transform.position - transform.position).normalized;
-        float playerAngle = Vector3.Angle(transform.forward, enemyDir);
-        float distance = Vector3.Distance(transform.position, Enemy.transform.position);
+        Vector3 playerDir = (player.transform.position - transform.position).normalized;
+        float playerAngle = Vector3.Angle(transform.forward, playerDir);
+        float distance = Vector3.Distance(transform.position, player.transform.position);
 
         // When the player is more than 160 degrees off the hull's forward axis and within a fixed
         // 30 units, the tank stops. The 30 is a literal, so changing maxDistance does not move
@@ -97,11 +97,11 @@ public class TankMovement : MonoBehaviour
 
         if (moveDirection == 1)
         {
-            agent.SetDestination(Enemy.transform.position);
+            agent.SetDestination(player.transform.position);
         }
         else if (moveDirection == -1)
         {
-            Vector3 awayFromPlayer = (transform.position - Enemy.transform.position).normalized;
+            Vector3 awayFromPlayer = (transform.position - player.transform.position).normalized;
             // Aims targetDistance further away from the player. If no NavMesh point lies within 5
             // units, the old destination is kept.
             Vector3 fleeTarget = transform.position + awayFromPlayer * targetDistance;
@@ -160,9 +160,9 @@ public class TankMovement : MonoBehaviour
         }
 
         // --- Turret tracks the player ---
-        if (turret != null && Enemy != null)
+        if (turret != null && player != null)
         {
-            Vector3 toPlayer = Enemy.transform.position - turret.position;
+            Vector3 toPlayer = player.transform.position - turret.position;
             toPlayer.y = 0f;
 
             if (toPlayer.sqrMagnitude > 0.001f)
