@@ -17,8 +17,7 @@ public class AttackComponent : MonoBehaviour
         if(attackLocations == null || attackLocations.Count == 0) {
             attackLocations = new List<Vector2>();
 
-            Vector2 directlyVector = new Vector2(0, 0);
-            attackLocations.Add(directlyVector);
+            attackLocations.Add(new Vector2(0, 0));
 
         }
     }
@@ -52,15 +51,15 @@ public class AttackComponent : MonoBehaviour
         return getAttackPosition(opponent.transform);
     }
 
-    public Vector3 getAttackPosition(Transform opponentPosition)
+    public Vector3 getAttackPosition(Transform opponentTransform)
     {
         // attackPattern must be a valid index into attackLocations. The Vector2 x maps to world x
         // and its y to world z.
-        Vector2 directiveBeingAttacked = attackLocations[attackPattern];
-        Vector3 attackPosition = opponentPosition.position;
+        Vector2 attackLocation = attackLocations[attackPattern];
+        Vector3 attackPosition = opponentTransform.position;
 
-        attackPosition.z += directiveBeingAttacked.y;
-        attackPosition.x += directiveBeingAttacked.x;
+        attackPosition.z += attackLocation.y;
+        attackPosition.x += attackLocation.x;
 
         return attackPosition;
     }
