@@ -81,7 +81,7 @@ public class RoboterComponent : MonoBehaviour
 
             return nextStateQualifiedName;
         },
-        (x) =>
+        (self) =>
         {
             // Exit clears the attack flag set on entry.
             animator.SetBool("attack", false);
