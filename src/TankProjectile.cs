@@ -10,7 +10,7 @@ public class TankProjectile : MonoBehaviour
 
     public void Start()
     {
-        player = Object.FindAnyObjectByType<Player>(); ;
+        player = Object.FindAnyObjectByType<Player>();
 
     }
 
