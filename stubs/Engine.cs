@@ -131,16 +131,7 @@ namespace UnityEngine
             return null;
         }
 
-        internal static T FindFirst<T>() where T : class
-        {
-            foreach (GameObject o in objects)
-            {
-                if (!o.activeInHierarchy) continue;
-                T found = o.GetComponent<T>();
-                if (found != null) return found;
-            }
-            return null;
-        }
+        internal static T FindFirst<T>() where T : class => FindObject(o => o.GetComponent<T>() != null)?.GetComponent<T>();
 
         /// <summary>Active behaviours that are awake, as they are at this moment.</summary>
         public static List<MonoBehaviour> LiveBehaviours()

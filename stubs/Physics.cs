@@ -205,17 +205,8 @@ namespace UnityEngine
         public int pixelHeight = 600;
 
         /// <summary>The active camera on an object tagged "MainCamera".</summary>
-        public static Camera main
-        {
-            get
-            {
-                foreach (GameObject o in Engine.Objects)
-                {
-                    if (o.activeInHierarchy && o.CompareTag("MainCamera") && o.GetComponent<Camera>() is Camera c) return c;
-                }
-                return null;
-            }
-        }
+        public static Camera main =>
+            Engine.FindObject(o => o.CompareTag("MainCamera") && o.GetComponent<Camera>() != null)?.GetComponent<Camera>();
 
         float tanHalf => (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 
