@@ -1,13 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class WaveTests
 {
+    static IEnumerable<HealthComponent> Enemies() => Game.All<HealthComponent>().Where(h => !h.CompareTag("Player"));
+
     static void KillEnemies()
     {
-        foreach (HealthComponent enemy in Game.All<HealthComponent>().Where(h => !h.CompareTag("Player"))) enemy.damage(10000f, false);
+        foreach (HealthComponent enemy in Enemies()) enemy.damage(10000f, false);
     }
 
     /// <summary>
@@ -36,7 +39,7 @@ public class WaveTests
         Assert.Equal(2, waves.RemainingEnemies);
         Assert.Equal("Enemies: 2", Game.Text("EnemyCountText"));
         Assert.Equal("1", Game.Text("WaveText"));
-        foreach (HealthComponent enemy in Game.All<HealthComponent>().Where(h => !h.CompareTag("Player")))
+        foreach (HealthComponent enemy in Enemies())
         {
             Assert.Equal(0.1f, enemy.transform.position.y, 3);
             Assert.Contains(waves.spawnPoints, p => Vector3.Distance(p.position, enemy.transform.position) < 2f);
@@ -72,7 +75,7 @@ public class WaveTests
         waves.baseEnemyCount = 6;
         setup(waves);
         Game.Play("260");
-        return Game.All<HealthComponent>().Count(h => !h.CompareTag("Player") && (name == null || h.name == name));
+        return Enemies().Count(h => name == null || h.name == name);
     }
 
     [Fact]
